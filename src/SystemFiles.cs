@@ -566,9 +566,9 @@ namespace CSWinDiag
                 "export HKLM\\System\\CurrentControlSet\\Services\\CsBoot CsBoot.reg",
                 "export HKLM\\System\\CurrentControlSet\\Control\\Class\\{36FC9E60-C465-11CF-8056-444553540000} CSDeviceControlFilters.reg",
                 "export HKLM\\System\\CurrentControlSet\\Services\\SharedAccess\\Defaults\\FirewallPolicy\\FirewallRules WinFirewallRules.reg",
-                "export HKLM\\System\\CurrentControlSet\\Control\\Session Manager\\PendingFileRenameOperations PendingFileRenameOperations.reg",
-                "export HKLM\\System\\CurrentControlSet\\Control\\Session Manager\\FileRenameOperations FileRenameOperations.reg",
-                "export HKLM\\Software\\Microsoft\\Windows\\CurrentVersion\\WindowsUpdate\\Auto Update\\RebootRequired AutoUpdateRebootRequired.reg",
+                "export \"HKLM\\System\\CurrentControlSet\\Control\\Session Manager\\PendingFileRenameOperations\" PendingFileRenameOperations.reg",
+                "export \"HKLM\\System\\CurrentControlSet\\Control\\Session Manager\\FileRenameOperations\" FileRenameOperations.reg",
+                "export \"HKLM\\Software\\Microsoft\\Windows\\CurrentVersion\\WindowsUpdate\\Auto Update\\RebootRequired\" AutoUpdateRebootRequired.reg",
                 "export HKCU\\Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer CurrentUserPoliciesExplorer.reg",
                 "export HKCU\\Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Advanced CurrentUserExplorerAdvanced.reg"
                  };
@@ -771,6 +771,37 @@ namespace CSWinDiag
             catch
             {
                 return "";
+            }
+        }
+
+        /// <summary>
+        /// Writes the newest 200 events of the sensor's own event log, as text, to the
+        /// per-machine file that AddSensorEventLogEventsToBasicInfo adds to the report.
+        /// </summary>
+        public void ExportSensorEventLogs()
+        {
+            try
+            {
+                Process process_SensorEventLog = new Process
+                {
+                    StartInfo =
+                                     {
+                                         FileName = GlobalConstants.sys32Directory + "\\wevtutil.exe",
+                                         Arguments = "qe MeldeTor /c:200 /rd:true /f:text",
+                                         UseShellExecute = false,
+                                         RedirectStandardError = true,
+                                         RedirectStandardOutput = true
+                                     }
+                };
+
+                process_SensorEventLog.Start();
+                string standardSensorLogStream = process_SensorEventLog.StandardOutput.ReadToEnd();
+                string errorSensorLogStream = process_SensorEventLog.StandardError.ReadToEnd();
+                process_SensorEventLog.WaitForExit();
+                File.WriteAllText(GlobalConstants.cswdTempPath + "\\" + Environment.MachineName + "_SensorEvents.txt", standardSensorLogStream + errorSensorLogStream);
+            }
+            catch
+            {
             }
         }
 
