@@ -12,12 +12,13 @@ namespace CSWinDiag
         {
             /// <summary>
             /// Every check result is written as it is produced, so a check that hangs leaves the
-            /// earlier sections already in the stream's buffer. Any exception ends the whole run
-            /// silently, because the catch below is empty.
+            /// earlier sections already in the stream's buffer. An exception ends the report early:
+            /// the catch below says so on the console, and the finally closes the file, which
+            /// flushes the sections already written.
             /// </summary>
             public void WriteToFile_SensorInfo()      // This method WRITES OUT DATA TO FILE
             {
-
+                StreamWriter streamWriter = null;
                 try
                 {
                     // The check objects are created once and reused for every section. The network
@@ -32,7 +33,7 @@ namespace CSWinDiag
                     // existing report instead of truncating it. Without the seek, new text would
                     // overwrite the start of the previous report. FileShare.ReadWrite lets other
                     // code open the same file while this writer holds it.
-                    StreamWriter streamWriter = new StreamWriter(new FileStream(GlobalConstants.basicInfoFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite));
+                    streamWriter = new StreamWriter(new FileStream(GlobalConstants.basicInfoFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite));
                     // This must come before the first write. The stream position starts at 0 under
                     // OpenOrCreate.
                     streamWriter.BaseStream.Seek(0, SeekOrigin.End);
@@ -340,13 +341,14 @@ namespace CSWinDiag
 
                     Console.WriteLine("...(done)");
 
-                    // Flush before Close pushes any buffered text into the file. Both are skipped
-                    // if a check throws, because control jumps straight to the catch.
+                    // Flush before Close pushes any buffered text into the file. If a check
+                    // throws, the finally below closes the file instead.
                     streamWriter.Flush();
                     streamWriter.Close();
 
                 }
-                catch (Exception) { }
+                catch (Exception e) { Console.WriteLine(Environment.NewLine + "The report could not be completed: " + e.Message); }
+                finally { streamWriter?.Close(); }
             }
 
         }

@@ -129,11 +129,11 @@ namespace CSWinDiag
             try
             {
                 string path = @"SOFTWARE\CrowdStrike\Setup";
-                // The key is opened twice, once here to test it and again below to use it. Only
-                // the test guards against a missing Setup key.
-                if (Registry.LocalMachine.OpenSubKey(path, false) != null)
+                // The key is opened once and closed when the using block ends. The null test
+                // guards against a missing Setup key.
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path, false))
                 {
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey(path, false);
+                    if (key != null)
                     {
                         // GetValue is only reached when the value name is present, so ToString
                         // never runs on a missing value.
@@ -218,7 +218,8 @@ namespace CSWinDiag
                     {
                         file = System.IO.Path.GetFileName(filePath);
                         destFile = System.IO.Path.Combine(destDirCSFirewallLogs, file);
-                        File.Copy(filePath, destFile, true);
+                        // A file held open by its writer fails alone; the other files are still copied.
+                        try { File.Copy(filePath, destFile, true); } catch { }
                     }
                 }
             }
@@ -256,7 +257,8 @@ namespace CSWinDiag
                     {
                         file = System.IO.Path.GetFileName(filePath);
                         destFile = System.IO.Path.Combine(destDirLedger, file);
-                        File.Copy(filePath, destFile, true);   // Copy the file
+                        // A file held open by its writer fails alone; the other files are still copied.
+                        try { File.Copy(filePath, destFile, true); } catch { }
                     }
                 }
             }
@@ -480,8 +482,10 @@ namespace CSWinDiag
                     };
 
                     process_CSDeviceControlSupportTool.Start();
-                    // The redirected output is never read here. Whatever the tool writes to its
-                    // console is discarded rather than saved.
+                    // The redirected output is read and discarded rather than saved. Reading it
+                    // keeps a full pipe from blocking the tool, which would hang WaitForExit.
+                    process_CSDeviceControlSupportTool.BeginOutputReadLine();
+                    process_CSDeviceControlSupportTool.BeginErrorReadLine();
                     process_CSDeviceControlSupportTool.WaitForExit();
                     process_CSDeviceControlSupportTool.Close();
                 }
