@@ -68,7 +68,7 @@ namespace CSWinDiag
                             // Each 12-digit hex piece is parsed as a long. It fits, because 48
                             // bits is well below the range of a long. Example: the piece
                             // "000000000010" becomes 16.
-                            long c = (long)Convert.ToDecimal(long.Parse(s.Trim(), NumberStyles.HexNumber));
+                            long c = long.Parse(s.Trim(), NumberStyles.HexNumber);
                             ProductionPolicyTags = ProductionPolicyTags + c.ToString() + Environment.NewLine;
                         }
                     }
