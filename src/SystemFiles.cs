@@ -463,8 +463,7 @@ namespace CSWinDiag
                 try
                 {
                     string path = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\CrowdStrike";
-                    // The trailing ";;" is an empty statement and has no effect.
-                    string argumentsCrowdStrike = GlobalConstants.CustomerCID + " -c troubleshoot"; ;
+                    string argumentsCrowdStrike = GlobalConstants.CustomerCID + " -c troubleshoot";
 
                 Process process_CSDeviceControlSupportTool = new Process
                     {
@@ -507,7 +506,7 @@ namespace CSWinDiag
                 try
                 {
                     string path = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\CrowdStrike";
-                    string argumentsCrowdStrike = " " + GlobalConstants.CustomerCID + " -c showrules"; ;
+                    string argumentsCrowdStrike = " " + GlobalConstants.CustomerCID + " -c showrules";
                     Process process_CSDeviceControlSupportToolShowRules = new Process
                     {
 
