@@ -747,15 +747,15 @@ namespace CSWinDiag
             try
             {
 
-                string argument07WinLogs = "WinSystemEventLogs.evtx /q:\"*[System[TimeCreated[timediff(@SystemTime) <= 432000000]]]\"";
-                Process process07_WindowsEventLogSystem = new Process
+                string argumentsWinLogs = "WinSystemEventLogs.evtx /q:\"*[System[TimeCreated[timediff(@SystemTime) <= 432000000]]]\"";
+                Process process_WindowsEventLogSystem = new Process
                 {
 
                     StartInfo =
                                      {
                                          FileName = GlobalConstants.sys32Directory + "\\wevtutil.exe",
                                          WorkingDirectory = GlobalConstants.miscFileDump,
-                                         Arguments = "epl System " + argument07WinLogs,
+                                         Arguments = "epl System " + argumentsWinLogs,
                                          UseShellExecute = false,
                                          RedirectStandardError = true,
                                          RedirectStandardOutput = true
@@ -765,10 +765,10 @@ namespace CSWinDiag
                
 
                
-                process07_WindowsEventLogSystem.Start();
-                string standardSysLogStream = process07_WindowsEventLogSystem.StandardOutput.ReadToEnd();
-                string errorSysLogStream = process07_WindowsEventLogSystem.StandardError.ReadToEnd();
-                process07_WindowsEventLogSystem.WaitForExit();
+                process_WindowsEventLogSystem.Start();
+                string standardSysLogStream = process_WindowsEventLogSystem.StandardOutput.ReadToEnd();
+                string errorSysLogStream = process_WindowsEventLogSystem.StandardError.ReadToEnd();
+                process_WindowsEventLogSystem.WaitForExit();
                 return standardSysLogStream + errorSysLogStream;
             }
             catch
