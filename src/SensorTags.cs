@@ -38,26 +38,26 @@ namespace CSWinDiag
                     {
                         halfWayrtn = halfWayrtn + Before.Substring(i, 17);
                     }
-                    string fullrtn1 = halfWayrtn.Replace("-", "");
-                    string fullrtn2 = String.Empty;
+                    string keptHex = halfWayrtn.Replace("-", "");
+                    string reversedHex = String.Empty;
                     // This walks the dash-free hex string backwards two characters (one byte) at a
                     // time. That reverses the byte order of the whole value, so the 6-byte
                     // little-endian groups become big-endian, and the groups also come out in
                     // reverse order.
-                    for (int i = fullrtn1.Length; i >= 2; i -= 2)
+                    for (int i = keptHex.Length; i >= 2; i -= 2)
                     {
-                        fullrtn2 = fullrtn2 + fullrtn1.Substring((i - 2), 2);
+                        reversedHex = reversedHex + keptHex.Substring((i - 2), 2);
                     }
-                    string fullrtn3 = String.Empty;
+                    string tagPieces = String.Empty;
                     // The string is cut back into 12-hex-character pieces, which is 6 bytes per
                     // tag. Its length is always a multiple of 12 here, because each kept group
                     // added 6 bytes.
-                    for (int i = 0; i < fullrtn2.Length; i += 12)
+                    for (int i = 0; i < reversedHex.Length; i += 12)
                     {
-                        fullrtn3 = fullrtn3 + fullrtn2.Substring(i, 12) + " ";
+                        tagPieces = tagPieces + reversedHex.Substring(i, 12) + " ";
                     }
 
-                    foreach (string s in fullrtn3.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                    foreach (string s in tagPieces.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         if (string.IsNullOrEmpty(s))
                         {
